@@ -1,0 +1,45 @@
+using Android.App;
+using Android.Content;
+using Firebase.Iid;
+using WindowsAzure.Messaging;
+using System.Collections.Generic;
+using System;
+using Android.Preferences;
+
+namespace BelraLix
+{
+    [Service(Exported = false)]
+    class RegistrationIntentService : IntentService
+    {
+        NotificationHub Hub { get; set; }
+
+        public RegistrationIntentService() : base("RegistrationIntentService") { }
+
+        protected override void OnHandleIntent(Intent intent)
+        {
+            var register = PreferenceManager.GetDefaultSharedPreferences(this).GetString("login", "");
+            var fcmtoken = FirebaseInstanceId.Instance.Token;
+            if (register != "" || fcmtoken != "")
+            {
+                Hub = new NotificationHub(MainActivity.notificationHubName, MainActivity.listenConnectionString, this);
+                try
+                {
+                    Hub.UnregisterAll(fcmtoken);
+                }
+                catch (Exception e)
+                {
+                }
+                try
+                {
+                    var tags = new List<string>() { "email:" + register.Trim() };
+                    Hub.Register(fcmtoken, tags.ToArray());
+                }
+                catch (Exception e)
+                {
+
+                }
+            }
+        }
+
+    }
+}
