@@ -14,7 +14,7 @@ using System.IO;
 
 namespace BelraLix
 {
-    [Activity(LaunchMode = Android.Content.PM.LaunchMode.SingleInstance, Theme = "@android:style/Theme.NoTitleBar", AlwaysRetainTaskState = true, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
+    [Activity(MainLauncher = true, LaunchMode = Android.Content.PM.LaunchMode.SingleInstance, Theme = "@android:style/Theme.NoTitleBar", AlwaysRetainTaskState = true, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataScheme = "https", DataPathPrefix = "", DataHost = "www.hubportal.example", AutoVerify = true)]
     [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataScheme = "https", DataPathPrefix = "", DataHost = "rec.hubportal.example", AutoVerify = true)]
     public class MainActivity : Activity
