@@ -39,7 +39,7 @@ namespace BelraLix
 
                 if (messageRemote.Data.Count > 0)
                 {
-                    messageRemote.Data.TryGetValue("title", out title);
+                    title = messageRemote.Data.TryGetValue("title", out var dataTitle) ? dataTitle : title;
                     messageRemote.Data.TryGetValue("message", out messageBody);
                     messageRemote.Data.TryGetValue("url", out url);
                 }
