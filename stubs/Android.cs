@@ -174,7 +174,7 @@ namespace Android.App
         }
     }
 
-    public enum DownloadVisibility { Visible = 0, VisibleNotifyCompleted = 1 }
+    public enum DownloadVisibility { VisibleNotifyCompleted = 1 }
 
     public class DownloadManager : Java.Lang.Object
     {
@@ -201,7 +201,7 @@ namespace Android.App
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { O = 26, P = 28 }
+    public enum BuildVersionCodes { P = 28 }
 
     public static class Build
     {
