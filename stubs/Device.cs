@@ -64,7 +64,7 @@ namespace Stubs
 
         public static void Push(string hub, string tag, RemoteMessage message)
         {
-            foreach (var registration in Hubs[hub].Where(r => r.Token == Token && r.Tags.Contains(tag)).ToList())
+            foreach (var registration in Hubs[hub].Where(r => r.Token == Token && r.Tags.Contains(tag)))
             {
                 Service<FirebaseMessagingService>("com.google.firebase.MESSAGING_EVENT").OnMessageReceived(message);
             }
