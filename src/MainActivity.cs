@@ -206,8 +206,11 @@ namespace BelraLix
                     dialog.Show();
                     return true;
                 }
-                this.web_view.GoBack();
-                return true;
+                if (this.web_view.CanGoBack())
+                {
+                    this.web_view.GoBack();
+                    return true;
+                }
             }
             return base.OnKeyDown(keyCode, e);
         }
@@ -277,14 +280,13 @@ namespace BelraLix
                     MainActivity.ModeLogout = false;
                     return true;
                 }
-                if ((url.Contains("rec.hubportal.example") || url.Contains("www.hubportal.example")) ||
+                if (IsPortalUrl(url) ||
                         url.Contains("login.live.com") || url.Contains("login.microsoftonline.com") || url.Contains("myinwebo") ||
                         url.Contains("sts.identity.example") ||
-                        view.OriginalUrl.Contains("rec.hubportal.example") || view.OriginalUrl.Contains("www.hubportal.example") ||
                         view.OriginalUrl.Contains("login.microsoftonline.com") || view.OriginalUrl.Contains("sts.identity.example") || view.OriginalUrl.Contains("myinwebo"))
                 {
                     var versionName = Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Application.Context.ApplicationContext.PackageName, 0).VersionName;
-                    view.EvaluateJavascript("SetVersionApp(" + versionName + ");", null);
+                    view.EvaluateJavascript("SetVersionApp('" + versionName + "');", null);
                     return false;
                 }
                 else

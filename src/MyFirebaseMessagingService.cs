@@ -74,7 +74,7 @@ namespace BelraLix
             var stackBuilder = Android.App.TaskStackBuilder.Create(ApplicationContext);
             stackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(MainActivity)));
             stackBuilder.AddNextIntent(intent);
-            var pendingIntent = stackBuilder.GetPendingIntent(0, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = stackBuilder.GetPendingIntent(numberUniqueNotif, PendingIntentFlags.UpdateCurrent);
 
             NotificationManager notificationManager = (NotificationManager)GetSystemService(NotificationService);
 

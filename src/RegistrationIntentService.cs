@@ -36,7 +36,7 @@ namespace BelraLix
                 }
                 catch (Exception e)
                 {
-
+                    Android.Util.Log.Error("RegistrationIntentService", e.ToString());
                 }
             }
         }

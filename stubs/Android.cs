@@ -120,7 +120,7 @@ namespace Android.App
         protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
-        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) { if (keyCode == Keycode.Back) Finish(); return keyCode == Keycode.Back; }
 
         public void SetContentView(int layoutResId)
         {

@@ -39,6 +39,7 @@ namespace Stubs
         public static Dictionary<int, Notification> Notifications { get; } = new Dictionary<int, Notification>();
         public static List<DownloadManager.Request> Downloads { get; } = new List<DownloadManager.Request>();
         public static List<Intent> OtherApps { get; } = new List<Intent>();
+        internal static Dictionary<(int, Type, string, string), PendingIntent> PendingIntents { get; } = new Dictionary<(int, Type, string, string), PendingIntent>();
 
         public static void Install(Assembly assembly)
         {
@@ -57,7 +58,7 @@ namespace Stubs
             Token = null;
             Build.VERSION.SdkInt = BuildVersionCodes.P;
             AppSchemes.Clear(); Preferences.Clear(); Cookies.Clear(); Hubs.Clear(); Activities.Clear(); Services.Clear();
-            Dialogs.Clear(); Channels.Clear(); Notifications.Clear(); Downloads.Clear(); OtherApps.Clear();
+            Dialogs.Clear(); Channels.Clear(); Notifications.Clear(); Downloads.Clear(); OtherApps.Clear(); PendingIntents.Clear();
         }
 
         public static void ReturnFromApp(Result result) => resultCaller.OnActivityResult(resultRequestCode, result, null);

@@ -1,5 +1,6 @@
 // Stand-in for Android's notifications (Android.App, AndroidX.Core.App): channels and posted notifications
-// are kept on Stubs.Device; sending a notification's PendingIntent is the user's tap.
+// are kept on Stubs.Device; sending a notification's PendingIntent is the user's tap. As on a device, a PendingIntent
+// asked for again with the same request code and intent (extras aside) is the same one, its extras updated.
 using System;
 using Android.App;
 using Android.Content;
@@ -47,8 +48,7 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
-        public Intent Intent { get; }
-        internal PendingIntent(Intent intent) { Intent = intent; }
+        public Intent Intent { get; internal set; }
         public void Send() => Application.Context.StartActivity(Intent);
     }
 
@@ -58,7 +58,16 @@ namespace Android.App
         public static TaskStackBuilder Create(Context context) => new TaskStackBuilder();
         public TaskStackBuilder AddParentStack(Java.Lang.Class sourceActivityClass) => this;
         public TaskStackBuilder AddNextIntent(Intent nextIntent) { next = nextIntent; return this; }
-        public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags) => new PendingIntent(next);
+        public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags)
+        {
+            var key = (requestCode, next.Component, next.Action, next.Data?.ToString());
+            if (!Device.PendingIntents.TryGetValue(key, out var pending))
+            {
+                Device.PendingIntents[key] = pending = new PendingIntent();
+            }
+            pending.Intent = next;
+            return pending;
+        }
     }
 }
 

@@ -80,5 +80,7 @@ public class LaunchTests : AppTest
         activity.OnKeyDown(Keycode.Back, null);
         Assert.Equal("https://www.hubportal.example/", activity.web_view.Url);
         Assert.Single(Device.Dialogs);
+        activity.OnKeyDown(Keycode.Back, null);
+        Assert.True(activity.IsFinishing);
     }
 }

@@ -15,7 +15,7 @@ public class PageTests : AppTest
         web.Follow("https://login.microsoftonline.com/authorize");
         web.Follow("https://www.hubportal.example/Pages.Home");
         Assert.Equal("https://www.hubportal.example/Pages.Home", web.Url);
-        Assert.Equal(new[] { "SetVersionApp(1.0);", "SetVersionApp(1.0);" }, web.Scripts);
+        Assert.Equal(new[] { "SetVersionApp('1.0');", "SetVersionApp('1.0');" }, web.Scripts);
         Assert.Empty(Device.OtherApps);
     }
 
@@ -23,7 +23,6 @@ public class PageTests : AppTest
     public void OtherLinksDownloadOrOpenInOtherApps()
     {
         var web = Open().web_view;
-        web.Follow("https://files.example.com/docs/");
         CookieManager.Instance.SetCookie("https://files.example.com/", "session=abc");
         web.Follow("https://files.example.com/docs/a.pdf");
         var download = Device.Downloads.Single();
@@ -33,10 +32,10 @@ public class PageTests : AppTest
         web.Follow("https://deeplink.applinks.example/?scheme=myapp&host=open&id=com.example.app");
         Device.AppSchemes.Add("myapp");
         web.Follow("https://deeplink.applinks.example/?scheme=myapp&host=open&id=com.example.app");
-        web.Follow("https://other.example/page");
-        Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.example.app", "myapp://open", "https://other.example/page" },
+        web.Follow("https://other.example/?from=www.hubportal.example");
+        Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.example.app", "myapp://open", "https://other.example/?from=www.hubportal.example" },
             Device.OtherApps.Select(i => i.Data.ToString()));
-        Assert.Equal("https://files.example.com/docs/", web.Url);
+        Assert.Equal("https://www.hubportal.example/", web.Url);
     }
 
     [Fact]

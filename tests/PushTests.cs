@@ -62,11 +62,12 @@ public class PushTests : AppTest
     {
         var activity = Open();
         Push(new() { ["message"] = "M", ["url"] = "https://www.hubportal.example/Pages.Mail" });
-        Posted.ContentIntent.Send();
+        Push(new() { ["message"] = "N", ["url"] = "https://www.hubportal.example/Pages.Bill" });
+        Device.Notifications[0].ContentIntent.Send();
         Assert.Equal("https://www.hubportal.example/Pages.Mail", activity.web_view.Url);
 
         activity.Finish();
         Posted.ContentIntent.Send();
-        Assert.Equal("https://www.hubportal.example/Pages.Mail", ((MainActivity)Device.Activities.Single()).web_view.Url);
+        Assert.Equal("https://www.hubportal.example/Pages.Bill", ((MainActivity)Device.Activities.Single()).web_view.Url);
     }
 }
