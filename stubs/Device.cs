@@ -61,6 +61,9 @@ namespace Stubs
             Dialogs.Clear(); Channels.Clear(); Notifications.Clear(); Downloads.Clear(); OtherApps.Clear(); PendingIntents.Clear();
         }
 
+        internal static V Entry<K, V>(Dictionary<K, V> values, K key) where V : new() =>
+            values.TryGetValue(key, out var value) ? value : values[key] = new V();
+
         public static void ReturnFromApp(Result result) => resultCaller.OnActivityResult(resultRequestCode, result, null);
 
         public static void Push(string hub, string tag, RemoteMessage message)

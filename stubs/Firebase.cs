@@ -69,7 +69,7 @@ namespace WindowsAzure.Messaging
 
         public NotificationHub(string notificationHubPath, string connectionString, Context context)
         {
-            registrations = Device.Hubs.TryGetValue(notificationHubPath, out var kept) ? kept : Device.Hubs[notificationHubPath] = new List<Registration>();
+            registrations = Device.Entry(Device.Hubs, notificationHubPath);
         }
 
         public void UnregisterAll(string pnsHandle) => registrations.RemoveAll(r => r.Token == pnsHandle);

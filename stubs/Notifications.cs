@@ -60,11 +60,7 @@ namespace Android.App
         public TaskStackBuilder AddNextIntent(Intent nextIntent) { next = nextIntent; return this; }
         public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags)
         {
-            var key = (requestCode, next.Component, next.Action, next.Data?.ToString());
-            if (!Device.PendingIntents.TryGetValue(key, out var pending))
-            {
-                Device.PendingIntents[key] = pending = new PendingIntent();
-            }
+            var pending = Device.Entry(Device.PendingIntents, (requestCode, next.Component, next.Action, next.Data?.ToString()));
             pending.Intent = next;
             return pending;
         }

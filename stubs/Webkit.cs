@@ -90,10 +90,6 @@ namespace Android.Webkit
         public void RemoveAllCookies(IValueCallback callback) => Device.Cookies.Clear();
         public void Flush() { }
 
-        static List<string> Cookies(string url)
-        {
-            var host = new Uri(url).Host;
-            return Device.Cookies.TryGetValue(host, out var cookies) ? cookies : Device.Cookies[host] = new List<string>();
-        }
+        static List<string> Cookies(string url) => Device.Entry(Device.Cookies, new Uri(url).Host);
     }
 }
