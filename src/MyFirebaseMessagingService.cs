@@ -78,7 +78,7 @@ namespace BelraLix
 
             NotificationManager notificationManager = (NotificationManager)GetSystemService(NotificationService);
 
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationChannel channel = new NotificationChannel(MainActivity.CHANNEL_ID, "Max", NotificationImportance.Default)
                 {
