@@ -380,10 +380,10 @@ namespace BelraLix
             });
         }
 
-        public void RegisterWithGCM(string tag)
+        public void RegisterWithGCM(string login)
         {
             var editor = PreferenceManager.GetDefaultSharedPreferences(this).Edit();
-            editor.PutString("login", tag);
+            editor.PutString("login", login);
             editor.Apply();
             //Enregistrement pour recevoir les pushs
             var intent = new Intent(this, typeof(RegistrationIntentService));

@@ -23,10 +23,10 @@ namespace BelraLix
             {
                 var objectToReceive = appInfo.ToString();
                 var myObject = JsonConvert.DeserializeObject<Dictionary<string, string>>(objectToReceive);
-                var register = myObject["login"];
-                if (!String.IsNullOrEmpty(register))
+                var login = myObject["login"];
+                if (!String.IsNullOrEmpty(login))
                 {
-                    ((MainActivity)this._context).RegisterWithGCM(register);
+                    ((MainActivity)this._context).RegisterWithGCM(login);
                 }
             }
             catch (Exception e)

@@ -17,9 +17,9 @@ namespace BelraLix
 
         protected override void OnHandleIntent(Intent intent)
         {
-            var register = PreferenceManager.GetDefaultSharedPreferences(this).GetString("login", "");
+            var login = PreferenceManager.GetDefaultSharedPreferences(this).GetString("login", "");
             var fcmtoken = FirebaseInstanceId.Instance.Token;
-            if (register != "" || fcmtoken != "")
+            if (login != "" || fcmtoken != "")
             {
                 Hub = new NotificationHub(MainActivity.notificationHubName, MainActivity.listenConnectionString, this);
                 try
@@ -31,7 +31,7 @@ namespace BelraLix
                 }
                 try
                 {
-                    var tags = new List<string>() { "email:" + register.Trim() };
+                    var tags = new List<string>() { "email:" + login.Trim() };
                     Hub.Register(fcmtoken, tags.ToArray());
                 }
                 catch (Exception e)
